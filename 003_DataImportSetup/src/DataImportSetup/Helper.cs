@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using DataImportSetup.WebServiceObject;
+using System.Data;
+
+namespace DataImportSetup
+{
+   public class Helper
+    {
+       public static string connectionstring = string.Empty;
+       public static DataTable BranchDataTable = null;
+
+        public static string GetDatabaseInformation(string url)
+        {
+            if (connectionstring != string.Empty)
+                return connectionstring;
+
+
+            DataSet _DataSet = SqlHelper.ExecuteDataset("Data Source=commonCon.db.example; Initial Catalog=commonCon; User ID=commonCon; Password='<password>';", "SPS_GETDATABASEINFROMATIONCOMPANYWISE", url);
+
+            if (_DataSet.Tables[0].Rows.Count > 0)
+            {
+                connectionstring = "Data Source=" + _DataSet.Tables[0].Rows[0].ItemArray[1].ToString() + ".db.example ; Initial Catalog=" + _DataSet.Tables[0].Rows[0].ItemArray[1].ToString() + " ; User ID=" + _DataSet.Tables[0].Rows[0].ItemArray[2].ToString() + " ; Password=" + _DataSet.Tables[0].Rows[0].ItemArray[3].ToString();
+                return connectionstring;
+            }
+            else
+            {
+                return string.Empty;
+            }
+        }
+
+       public static bool UseWebService = true;
+
+       public static List<Branch> GetBranches(string url)
+       {
+           List<Branch> branches = new List<Branch>();
+
+           try
+           {
+               if (UseWebService)
+               {
+                   WebServiceObject.WebServiceSoapClient _webServiceClient = new WebServiceObject.WebServiceSoapClient();
+                   BranchDataTable = _webServiceClient.GetBranches(url);
+               }
+               else
+               {
+                   BranchDataTable = SqlHelper.ExecuteDataset(GetDatabaseInformation(url), "SP_S_Branch").Tables[0];
+               }
+
+               foreach (DataRow rw in BranchDataTable.Rows)
+                   branches.Add(new Branch() { BranchName = Convert.ToString(rw["branch_name"]), BranchId = Convert.ToInt32(rw["branch_id"]) }); 
+           }
+           catch { }
+
+           return branches;
+       }
+    }
+
+    public class Attendance
+    {
+        public int DeviceId;
+        public int EnrollNumber;
+        public int VerifyMode;
+        public int InOutMode;
+        public string SignInDate;
+        public string SignInTime;
+        public DateTime SignInDateTime;
+        public string IpAddress;
+        public int BranchId;
+    }
+}
+
+public class Branch
+{
+    public string BranchName;
+    public int BranchId;
+}
