@@ -11,6 +11,7 @@ using System.Data;
 using System.Drawing;
 using System.Management;
 using System.Windows.Forms;
+using DataImportSetup;
 
 namespace DataImport
 {

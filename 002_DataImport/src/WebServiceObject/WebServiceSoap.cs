@@ -52,4 +52,16 @@ namespace DataImport.WebServiceObject {
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults = true)]
         string GetMaxAttendanceDateByDeviceIp(string url, string IpAddress);
     }
+
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class WebServiceSoapClient : System.ServiceModel.ClientBase<DataImport.WebServiceObject.WebServiceSoap> {
+
+        public WebServiceSoapClient() {
+        }
+
+        public bool ExecuteQuery(string validationcode, string url, string sql) {
+            return base.Channel.ExecuteQuery(validationcode, url, sql);
+        }
+    }
 }

@@ -55,6 +55,18 @@ namespace DataImportSetup
 
            return branches;
        }
+
+       // The newest stored sign-in of a device as text that Convert.ToDateTime reads, or "" when
+       // nothing is stored yet for that IP.
+       public static string GetMaxAttendanceDateByDeviceIp(string url, string IpAddress)
+       {
+           if (UseWebService)
+           {
+               WebServiceObject.WebServiceSoapClient _webServiceClient = new WebServiceObject.WebServiceSoapClient();
+               return _webServiceClient.GetMaxAttendanceDateByDeviceIp(url, IpAddress);
+           }
+           return Convert.ToString(SqlHelper.ExecuteDataset(GetDatabaseInformation(url), "SPS_GETMAXATTENDANCEDATEBYDEVICEIP", IpAddress).Tables[0].Rows[0][0]);
+       }
     }
 
     public class Attendance

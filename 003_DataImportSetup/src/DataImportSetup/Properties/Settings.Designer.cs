@@ -12,5 +12,23 @@ namespace DataImportSetup.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("admin")]
+        public string SetupUserName {
+            get {
+                return ((string)(this["SetupUserName"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("setup123")]
+        public string SetupPassword {
+            get {
+                return ((string)(this["SetupPassword"]));
+            }
+        }
     }
 }

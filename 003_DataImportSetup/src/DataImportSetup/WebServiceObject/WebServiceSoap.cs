@@ -61,5 +61,25 @@ namespace DataImportSetup.WebServiceObject {
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetMagicplusMaximumDateCompanyWise", ReplyAction="*")]
         [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         string GetMagicplusMaximumDateCompanyWise(string url);
+
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/GetMaxAttendanceDateByDeviceIp", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
+        string GetMaxAttendanceDateByDeviceIp(string url, string IpAddress);
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class WebServiceSoapClient : System.ServiceModel.ClientBase<DataImportSetup.WebServiceObject.WebServiceSoap> {
+        
+        public WebServiceSoapClient() {
+        }
+        
+        public System.Data.DataTable GetBranches(string url) {
+            return base.Channel.GetBranches(url);
+        }
+        
+        public string GetMaxAttendanceDateByDeviceIp(string url, string IpAddress) {
+            return base.Channel.GetMaxAttendanceDateByDeviceIp(url, IpAddress);
+        }
     }
 }
