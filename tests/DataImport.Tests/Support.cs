@@ -62,7 +62,7 @@ namespace DataImport.Tests
         }
 
         // Starts a program under mono and returns what it printed once a line contains `until`
-        // (or after `seconds`); the program is then stopped.
+        // (or after `seconds`); the program is then stopped. "[exited]" ends it if the program had ended.
         public static string Run(string exe, string arguments, string until, int seconds, Dictionary<string, string> env = null)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + arguments);
@@ -88,13 +88,16 @@ namespace DataImport.Tests
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 done.WaitOne(TimeSpan.FromSeconds(seconds));
-                if (!process.HasExited) process.Kill();
+                if (process.HasExited)
+                    lock (lines) lines.Add("[exited]");
+                else
+                    process.Kill();
                 process.WaitForExit();
             }
             lock (lines) return string.Join("\n", lines);
         }
 
-        public static string DataImport(string setupFolder, string deviceFolder, string until = "Data import completed", int seconds = 60)
+        public static string RunDataImport(string setupFolder, string deviceFolder, string until = "Data import completed", int seconds = 60)
         {
             string exe = Exe("002_DataImport", "DataImport.exe");
             return Run(exe, "\"" + setupFolder + Path.DirectorySeparatorChar + "\"", until, seconds, new Dictionary<string, string>
