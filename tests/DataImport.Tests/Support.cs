@@ -119,8 +119,8 @@ namespace DataImport.Tests
 
         // Runs `body` on a UI thread of its own in `folder`. Every modal dialog opened meanwhile is
         // answered from a timer on that thread: a message box is recorded and closed, a save dialog
-        // gets `saveAs`, any other dialog goes to `other`.
-        public static List<string> Ui(string folder, Action body, string saveAs = null, Action<Form> other = null)
+        // gets `saveAs`.
+        public static List<string> Ui(string folder, Action body, string saveAs = null)
         {
             List<string> messages = new List<string>();
             Exception error = null;
@@ -143,8 +143,6 @@ namespace DataImport.Tests
                             dialog.Controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".xml")).Text = saveAs;
                             save.PerformClick();
                         }
-                        else if (other != null)
-                            other(dialog);
                     }
                 };
                 timer.Start();
