@@ -114,12 +114,16 @@ namespace DataImport.Tests
                 AddDevice(form, "192.0.2.99", "Color");
                 Get<DateTimePicker>(form, "FromDateDownload").Value = new DateTime(2026, 3, 7);
                 Click(form, "btnDownload_Click");
-            }, saveAs);
-            Assert.Equal(new[] { "Data Generation failed: Could not connect to device(192.0.2.99).....", "Data file generated successfully." }, messages);
-            XmlDocument doc = new XmlDocument();
-            doc.Load(saveAs);
-            Assert.Equal(new[] { "1|7|03/07/2026|08:05:00|192.0.2.10", "2|8|03/09/2026|09:00:30|192.0.2.10", "3|15|03/08/2026|07:59:10|192.0.2.11" },
-                doc.DocumentElement.ChildNodes.Cast<XmlElement>().Select(r => string.Join("|", new[] { "RowID", "EnrollNumber", "SignInDate", "SignInTime", "IpAddress" }.Select(a => r.GetAttribute(a)))));
+                Click(form, "btnDownload_Click");
+            }, null, saveAs);
+            Assert.Equal(Enumerable.Repeat(new[] { "Data Generation failed: Could not connect to device(192.0.2.99).....", "Data file generated successfully." }, 2).SelectMany(m => m), messages);
+            foreach (string file in new[] { saveAs, Path.Combine(folder, "tblMagicPlus.xml") })
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(file);
+                Assert.Equal(new[] { "1|7|03/07/2026|08:05:00|192.0.2.10", "2|8|03/09/2026|09:00:30|192.0.2.10", "3|15|03/08/2026|07:59:10|192.0.2.11" },
+                    doc.DocumentElement.ChildNodes.Cast<XmlElement>().Select(r => string.Join("|", new[] { "RowID", "EnrollNumber", "SignInDate", "SignInTime", "IpAddress" }.Select(a => r.GetAttribute(a)))));
+            }
 
             Assert.Equal(new[] { "Device is not set up." }, Ui(folder, () => Click(OpenSetup(), "btnDownload_Click"), Path.Combine(folder, "none.xml")));
         }

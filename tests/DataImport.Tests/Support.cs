@@ -118,11 +118,12 @@ namespace DataImport.Tests
         }
 
         // Runs `body` on a UI thread of its own in `folder`. Every modal dialog opened meanwhile is
-        // answered from a timer on that thread: a message box is recorded and closed, a save dialog
-        // gets `saveAs`.
-        public static List<string> Ui(string folder, Action body, string saveAs = null)
+        // answered from a timer on that thread: a message box is recorded and closed, each save
+        // dialog gets the next name of `saveAs` (null keeps the name it opens with).
+        public static List<string> Ui(string folder, Action body, params string[] saveAs)
         {
             List<string> messages = new List<string>();
+            Queue<string> names = new Queue<string>(saveAs);
             Exception error = null;
             Thread thread = new Thread(() =>
             {
@@ -140,7 +141,9 @@ namespace DataImport.Tests
                         }
                         else if (save != null && dialog.GetType().FullName.Contains("CommonDialog"))
                         {
-                            dialog.Controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".xml")).Text = saveAs;
+                            string name = names.Dequeue();
+                            if (name != null)
+                                dialog.Controls.OfType<ComboBox>().First(c => c.Text.EndsWith(".xml")).Text = name;
                             save.PerformClick();
                         }
                     }

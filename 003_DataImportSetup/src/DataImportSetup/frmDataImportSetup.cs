@@ -1045,7 +1045,8 @@ namespace DataImportSetup
                     writer.Flush();
                     writer.Close();
 
-                    File.Copy("tblMagicPlus.xml", savedlog.FileName, true);
+                    if (Path.GetFullPath(savedlog.FileName) != Path.GetFullPath("tblMagicPlus.xml"))
+                        File.Copy("tblMagicPlus.xml", savedlog.FileName, true);
                     MessageBox.Show("Data file generated successfully.");
 
                     #endregion
