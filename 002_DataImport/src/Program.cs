@@ -82,9 +82,11 @@ namespace DataImport
                 if ((!IsOffline && Url != string.Empty) || (IsOffline && ComputerName != string.Empty &&
                     DataBase != string.Empty && UserId != string.Empty && Password != string.Empty))
                 {
-                    // Due time 0 runs the first pass at once; Interval is in minutes, so 5 gives a
+                    // The timer is created stopped and started once t is set, since Loop uses t; due
+                    // time 0 runs the first pass at once; Interval is in minutes, so 5 gives a
                     // period of 300000 ms.
-                    t = new System.Threading.Timer(Loop, null, 0, Interval * 60000);
+                    t = new System.Threading.Timer(Loop, null, -1, Interval * 60000);
+                    t.Change(0, Interval * 60000);
                 }
                 else
                     System.Console.WriteLine("No Company setup found.Please setup the company details.....");
@@ -104,7 +106,7 @@ namespace DataImport
         static void Loop(object state)
         {
             // The timer is stopped while a pass runs so a slow pass over many devices cannot
-            // overlap the next tick; it is re-armed at 273 only after the import finishes.
+            // overlap the next tick; it is re-armed only after the pass ends, even on an error.
             t.Change(-1, -1);
             try
             {
@@ -147,61 +149,67 @@ namespace DataImport
                         System.Console.WriteLine("[{0}] Gathering data from device.....", DateTime.Now);
                         // Each record is read with machine number 1, the same number used for
                         // every device.
-                        if ((axCZKEM1 as IZKEM).ReadGeneralLogData(1))//read all the attendance records to the memory
+                        try
                         {
-                            //get records from the memory
-                            if (DeviceType[i] == "Black & White")
+                            if ((axCZKEM1 as IZKEM).ReadGeneralLogData(1))//read all the attendance records to the memory
                             {
+                                //get records from the memory
+                                if (DeviceType[i] == "Black & White")
+                                {
 
-                                while ((axCZKEM1 as IZKEM).GetGeneralLogDataStr(1, ref dwEnrollNumber1, ref dwVerifyMode, ref dwInOutMode, ref vsidw))
-                                {
-                                    // The string log form is split on a space into a date part and
-                                    // a time part, and the date is re-parsed in en-US form so
-                                    // stored dates are always MM/dd/yyyy.
-                                    string[] vs = vsidw.Split(new char[] { ' ' });
-                                    Attendance objAttendance = new Attendance();
-                                    // DeviceId is the one-based position of the device in the
-                                    // setup file, so reordering the IPAddress entries changes the
-                                    // id written to REORDID.
-                                    objAttendance.DeviceId = (i + 1);
-                                    objAttendance.EnrollNumber = dwEnrollNumber1;
-                                    objAttendance.VerifyMode = dwVerifyMode;
-                                    objAttendance.InOutMode = dwInOutMode;
-                                    objAttendance.SignInDate = Convert.ToDateTime(vs[0], new System.Globalization.CultureInfo("en-us")).ToString("MM/dd/yyyy");
-                                    objAttendance.SignInTime = vs[1];
-                                    objAttendance.SignInDateTime = Convert.ToDateTime(objAttendance.SignInDate + " " + objAttendance.SignInTime, new System.Globalization.CultureInfo("en-us"));
-                                    objAttendance.IpAddress = IpAdress[i];
-                                    // IpAdress, DeviceType and BranchId are matched by index, so
-                                    // the setup file must list one of each per device in the same
-                                    // order.
-                                    objAttendance.BranchId = BranchId[i];
-                                    list.Add(objAttendance);
+                                    while ((axCZKEM1 as IZKEM).GetGeneralLogDataStr(1, ref dwEnrollNumber1, ref dwVerifyMode, ref dwInOutMode, ref vsidw))
+                                    {
+                                        // The string log form is split on a space into a date part and
+                                        // a time part, and the date is re-parsed in en-US form so
+                                        // stored dates are always MM/dd/yyyy.
+                                        string[] vs = vsidw.Split(new char[] { ' ' });
+                                        Attendance objAttendance = new Attendance();
+                                        // DeviceId is the one-based position of the device in the
+                                        // setup file, so reordering the IPAddress entries changes the
+                                        // id written to REORDID.
+                                        objAttendance.DeviceId = (i + 1);
+                                        objAttendance.EnrollNumber = dwEnrollNumber1;
+                                        objAttendance.VerifyMode = dwVerifyMode;
+                                        objAttendance.InOutMode = dwInOutMode;
+                                        objAttendance.SignInDate = Convert.ToDateTime(vs[0], new System.Globalization.CultureInfo("en-us")).ToString("MM/dd/yyyy");
+                                        objAttendance.SignInTime = vs[1];
+                                        objAttendance.SignInDateTime = Convert.ToDateTime(objAttendance.SignInDate + " " + objAttendance.SignInTime, new System.Globalization.CultureInfo("en-us"));
+                                        objAttendance.IpAddress = IpAdress[i];
+                                        // IpAdress, DeviceType and BranchId are matched by index, so
+                                        // the setup file must list one of each per device in the same
+                                        // order.
+                                        objAttendance.BranchId = BranchId[i];
+                                        list.Add(objAttendance);
+                                    }
                                 }
-                            }
-                            else if (DeviceType[i] == "Color")
-                            {
-                                while ((axCZKEM1 as IZKEM).SSR_GetGeneralLogData(1, out sDwEnrollNumber, out dwVerifyMode, out dwInOutMode, out dwYear1, out dwMonth1, out dwDay1, out dwHour, out dwMinute, out dwSecond))//get records from the memory
+                                else if (DeviceType[i] == "Color")
                                 {
-                                    Attendance objAttendance = new Attendance();
-                                    objAttendance.DeviceId = (i + 1);
-                                    // Color devices return the enroll number as a string; a
-                                    // non-numeric value throws here and aborts the whole pass
-                                    // through the outer catch.
-                                    objAttendance.EnrollNumber = Convert.ToInt32(sDwEnrollNumber);
-                                    objAttendance.VerifyMode = dwVerifyMode;
-                                    objAttendance.InOutMode = dwInOutMode;
-                                    objAttendance.SignInDate = dwMonth1 + "/" + dwDay1 + "/" + dwYear1;
-                                    // Color records carry no seconds, so the time is always stored
-                                    // with :00.
-                                    objAttendance.SignInTime = dwHour + ":" + dwMinute + ":00";
-                                    objAttendance.SignInDateTime = Convert.ToDateTime(objAttendance.SignInDate + " " + objAttendance.SignInTime, new System.Globalization.CultureInfo("en-us"));
-                                    objAttendance.IpAddress = IpAdress[i];
-                                    objAttendance.BranchId = BranchId[i];
-                                    list.Add(objAttendance);
+                                    while ((axCZKEM1 as IZKEM).SSR_GetGeneralLogData(1, out sDwEnrollNumber, out dwVerifyMode, out dwInOutMode, out dwYear1, out dwMonth1, out dwDay1, out dwHour, out dwMinute, out dwSecond))//get records from the memory
+                                    {
+                                        Attendance objAttendance = new Attendance();
+                                        objAttendance.DeviceId = (i + 1);
+                                        // Color devices return the enroll number as a string; a
+                                        // non-numeric value throws here and aborts the whole pass
+                                        // through the outer catch.
+                                        objAttendance.EnrollNumber = Convert.ToInt32(sDwEnrollNumber);
+                                        objAttendance.VerifyMode = dwVerifyMode;
+                                        objAttendance.InOutMode = dwInOutMode;
+                                        objAttendance.SignInDate = dwMonth1 + "/" + dwDay1 + "/" + dwYear1;
+                                        // Color records carry no seconds, so the time is always stored
+                                        // with :00.
+                                        objAttendance.SignInTime = dwHour + ":" + dwMinute + ":00";
+                                        objAttendance.SignInDateTime = Convert.ToDateTime(objAttendance.SignInDate + " " + objAttendance.SignInTime, new System.Globalization.CultureInfo("en-us"));
+                                        objAttendance.IpAddress = IpAdress[i];
+                                        objAttendance.BranchId = BranchId[i];
+                                        list.Add(objAttendance);
+                                    }
                                 }
                             }
                         }
-                        (axCZKEM1 as IZKEM).Disconnect();
+                        finally
+                        {
+                            (axCZKEM1 as IZKEM).Disconnect();
+                        }
 
                         try
                         {
@@ -334,6 +342,7 @@ namespace DataImport
             catch (System.Exception ex)
             {
                 System.Console.WriteLine("[{1}] Error: {0}\r\n{2}\r\n{3}", ex.Message,DateTime.Now, ex.StackTrace,ex.TargetSite);
+                t.Change(Interval * 60000, Interval * 60000);
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using DataImportSetup;
 using Xunit;
 using static DataImport.Tests.Support;
 
@@ -61,6 +63,27 @@ namespace DataImport.Tests
             string output = RunDataImport(folder, devices);
             Assert.Contains("Could not connect to device(192.0.2.21)", output);
             Assert.Equal(new[] { "1|42|1|0|04/01/2026|09:15:00|0|192.0.2.20" }, Stored());
+        }
+
+        [Fact]
+        public void PassThatFailsOnARecordRunsAgainAfterTheInterval()
+        {
+            string folder = NewFolder(), devices = NewFolder();
+            Device(devices, "192.0.2.22", "A7,1,0,2026-04-02 09:15:00");
+            Setup(folder, null, false, new[] { "192.0.2.22", "Color" });
+            // One minute, below the window's five, so that the next pass comes within the test.
+            XmlDocument doc = new XmlDocument();
+            doc.Load(Path.Combine(folder, "DataImportSetup.xml"));
+            doc["Company"].SetAttribute("Interval", new EncryptDecrypt().Encrypt("1"));
+            doc.Save(Path.Combine(folder, "DataImportSetup.xml"));
+
+            using (new System.Threading.Timer(_ => Device(devices, "192.0.2.22", "42,1,0,2026-04-02 09:15:00"), null, 20000, -1))
+            {
+                string output = RunDataImport(folder, devices, "Data import completed", 100);
+                Assert.Contains("] Error: ", output);
+                Assert.Contains("Data import completed", output);
+            }
+            Assert.Equal(new[] { "1|42|1|0|04/02/2026|09:15:00|0|192.0.2.22" }, Stored());
         }
 
         [Fact]
