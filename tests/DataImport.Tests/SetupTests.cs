@@ -39,6 +39,12 @@ namespace DataImport.Tests
                 Assert.Equal(new object[] { "192.0.2.10", "Black & White", "", "0", "4370" }, grid.Rows[0].Cells.Cast<DataGridViewCell>().Take(5).Select(c => c.Value));
                 Assert.Equal(new object[] { "192.0.2.11", "Color", "North Branch", "2", "4370" }, grid.Rows[1].Cells.Cast<DataGridViewCell>().Take(5).Select(c => c.Value));
             });
+
+            // The company database is looked up again for another URL, not taken from the last one.
+            Helper.UseWebService = false;
+            Helper.connectionstring = string.Empty;
+            Assert.Contains("democompany", Helper.GetDatabaseInformation(CompanyUrl));
+            Assert.Equal(string.Empty, Helper.GetDatabaseInformation("unknown.example"));
         }
 
         [Fact]
@@ -72,6 +78,8 @@ namespace DataImport.Tests
                 AddDevice(form, "192.0.2.11", "Black & White");
                 Assert.Equal("4000", grid.Rows[0].Cells[4].Value);
                 Assert.Equal("4370", grid.Rows[1].Cells[4].Value);
+                Click(form, "dgvIPAddress_CellClick", new DataGridViewCellEventArgs(5, -1));
+                Assert.Equal(2, grid.Rows.Count);
                 Click(form, "dgvIPAddress_CellClick", new DataGridViewCellEventArgs(5, 0));
                 Assert.Equal("192.0.2.11", grid.Rows.Cast<DataGridViewRow>().Single().Cells[0].Value);
             });

@@ -9,11 +9,14 @@ namespace DataImportSetup
    public class Helper
     {
        public static string connectionstring = string.Empty;
+       static string connectionurl = string.Empty;
        public static DataTable BranchDataTable = null;
 
         public static string GetDatabaseInformation(string url)
         {
-            if (connectionstring != string.Empty)
+            // The looked-up string is kept for its url only; an empty url (offline) takes the one
+            // that the caller set.
+            if (connectionstring != string.Empty && (url == string.Empty || url == connectionurl))
                 return connectionstring;
 
 
@@ -21,6 +24,7 @@ namespace DataImportSetup
 
             if (_DataSet.Tables[0].Rows.Count > 0)
             {
+                connectionurl = url;
                 connectionstring = "Data Source=" + _DataSet.Tables[0].Rows[0].ItemArray[1].ToString() + ".db.example ; Initial Catalog=" + _DataSet.Tables[0].Rows[0].ItemArray[1].ToString() + " ; User ID=" + _DataSet.Tables[0].Rows[0].ItemArray[2].ToString() + " ; Password=" + _DataSet.Tables[0].Rows[0].ItemArray[3].ToString();
                 return connectionstring;
             }

@@ -755,6 +755,7 @@ namespace DataImportSetup
                     else if (SetupXmldoc["Company"].ChildNodes[0].ChildNodes[i].Name == "BranchId")
                     {
                         BranchId = _EncryptDecrypt.Decrypt(SetupXmldoc["Company"].ChildNodes[0].ChildNodes[i].InnerText);
+                        branchName = string.Empty;
                         // A BranchId of "0" means no branch. A stored id that is not in the
                         // fetched branch list is turned back into "0".
                         if (BranchId != "0")
@@ -866,8 +867,9 @@ namespace DataImportSetup
         }
         private void dgvIPAddress_CellClick(object sender, DataGridViewCellEventArgs e)
         {
-            // Column 5 is the Delete link column; clicking any of its cells removes that grid row.
-            if (e.ColumnIndex == 5) // Delete click,
+            // Column 5 is the Delete link column; clicking any of its cells removes that grid row,
+            // and a click on its header (row -1) removes nothing.
+            if (e.ColumnIndex == 5 && e.RowIndex >= 0) // Delete click,
             {
                 dgvIPAddress.Rows.RemoveAt(e.RowIndex);
             }
@@ -927,63 +929,69 @@ namespace DataImportSetup
                             int Year = 0, Month = 0, Day = 0, Hour = 0, Minute = 0, Second = 0;
                             string data = string.Empty;
                             Console.WriteLine("[{0}] Gathering data from device.....", DateTime.Now);
-                            if (czkem.ReadGeneralLogData(1))
+                            try
                             {
-                                // The device type must be exactly "Black & White" or "Color", the
-                                // two cboDeviceType items. Any other text reads no logs from that
-                                // device.
-                                if (dgvIPAddress.Rows[i].Cells[1].Value.ToString() == "Black & White")
+                                if (czkem.ReadGeneralLogData(1))
                                 {
-                                    while (czkem.GetGeneralLogDataStr(1, ref EnrollNumber, ref VerifyMode, ref InOutMode, ref data))
+                                    // The device type must be exactly "Black & White" or "Color", the
+                                    // two cboDeviceType items. Any other text reads no logs from that
+                                    // device.
+                                    if (dgvIPAddress.Rows[i].Cells[1].Value.ToString() == "Black & White")
                                     {
-                                        // The log text is expected as "date time" separated by one
-                                        // space. d[0] is parsed under the culture set above, and
-                                        // d[1] is kept as written.
-                                        string[] d = data.Split(' ');
+                                        while (czkem.GetGeneralLogDataStr(1, ref EnrollNumber, ref VerifyMode, ref InOutMode, ref data))
+                                        {
+                                            // The log text is expected as "date time" separated by one
+                                            // space. d[0] is parsed under the culture set above, and
+                                            // d[1] is kept as written.
+                                            string[] d = data.Split(' ');
 
-                                        Attendance att = new Attendance();
-                                        // DeviceId is the row's position in the grid, counted from
-                                        // 1. Reordering or deleting rows changes the ids of later
-                                        // devices.
-                                        att.DeviceId = i + 1;
-                                        att.EnrollNumber = EnrollNumber;
-                                        att.VerifyMode = VerifyMode;
-                                        att.InOutMode = InOutMode;
-                                        att.SignInDate = Convert.ToDateTime(d[0]).ToString("MM/dd/yyyy");
-                                        att.SignInTime = d[1];
-                                        // The date is parsed again as MM/dd/yyyy plus the time
-                                        // under en-US. For example "3/7/2011 08:05:00" becomes 7
-                                        // March 2011 08:05.
-                                        att.SignInDateTime = Convert.ToDateTime(att.SignInDate + " " + att.SignInTime, new CultureInfo("en-us"));
-                                        att.IpAddress = dgvIPAddress.Rows[i].Cells[0].Value.ToString();
-                                        att.BranchId = Convert.ToInt32(dgvIPAddress.Rows[i].Cells[3].Value);
+                                            Attendance att = new Attendance();
+                                            // DeviceId is the row's position in the grid, counted from
+                                            // 1. Reordering or deleting rows changes the ids of later
+                                            // devices.
+                                            att.DeviceId = i + 1;
+                                            att.EnrollNumber = EnrollNumber;
+                                            att.VerifyMode = VerifyMode;
+                                            att.InOutMode = InOutMode;
+                                            att.SignInDate = Convert.ToDateTime(d[0]).ToString("MM/dd/yyyy");
+                                            att.SignInTime = d[1];
+                                            // The date is parsed again as MM/dd/yyyy plus the time
+                                            // under en-US. For example "3/7/2011 08:05:00" becomes 7
+                                            // March 2011 08:05.
+                                            att.SignInDateTime = Convert.ToDateTime(att.SignInDate + " " + att.SignInTime, new CultureInfo("en-us"));
+                                            att.IpAddress = dgvIPAddress.Rows[i].Cells[0].Value.ToString();
+                                            att.BranchId = Convert.ToInt32(dgvIPAddress.Rows[i].Cells[3].Value);
 
-                                        Attendance.Add(att);
+                                            Attendance.Add(att);
+                                        }
                                     }
-                                }
-                                else if (dgvIPAddress.Rows[i].Cells[1].Value.ToString() == "Color")
-                                {
-                                    while (czkem.SSR_GetGeneralLogData(1, out SEnrollNumber, out VerifyMode, out InOutMode, out Year, out Month, out Day, out Hour, out Minute, out Second)) //Get the log data from the memory
+                                    else if (dgvIPAddress.Rows[i].Cells[1].Value.ToString() == "Color")
                                     {
-                                        Attendance att = new Attendance();
-                                        att.DeviceId = i + 1;
-                                        // SSR enroll numbers are strings, and a non-numeric value
-                                        // throws here.
-                                        att.EnrollNumber = Convert.ToInt32(SEnrollNumber);
-                                        att.VerifyMode = VerifyMode;
-                                        att.InOutMode = InOutMode;
-                                        // This text is day/month/year, but the export uses only
-                                        // SignInDateTime.
-                                        att.SignInDate = Day + "/" + Month + "/" + Year;
-                                        att.SignInTime = Hour.ToString() + ":" + Minute.ToString() + ":" + Second.ToString();
-                                        att.SignInDateTime = new DateTime(Year, Month, Day, Hour, Minute, Second);
-                                        att.IpAddress = dgvIPAddress.Rows[i].Cells[0].Value.ToString();
-                                        att.BranchId = Convert.ToInt32(dgvIPAddress.Rows[i].Cells[3].Value);
-                                        Attendance.Add(att);
+                                        while (czkem.SSR_GetGeneralLogData(1, out SEnrollNumber, out VerifyMode, out InOutMode, out Year, out Month, out Day, out Hour, out Minute, out Second)) //Get the log data from the memory
+                                        {
+                                            Attendance att = new Attendance();
+                                            att.DeviceId = i + 1;
+                                            // SSR enroll numbers are strings, and a non-numeric value
+                                            // throws here.
+                                            att.EnrollNumber = Convert.ToInt32(SEnrollNumber);
+                                            att.VerifyMode = VerifyMode;
+                                            att.InOutMode = InOutMode;
+                                            // This text is day/month/year, but the export uses only
+                                            // SignInDateTime.
+                                            att.SignInDate = Day + "/" + Month + "/" + Year;
+                                            att.SignInTime = Hour.ToString() + ":" + Minute.ToString() + ":" + Second.ToString();
+                                            att.SignInDateTime = new DateTime(Year, Month, Day, Hour, Minute, Second);
+                                            att.IpAddress = dgvIPAddress.Rows[i].Cells[0].Value.ToString();
+                                            att.BranchId = Convert.ToInt32(dgvIPAddress.Rows[i].Cells[3].Value);
+                                            Attendance.Add(att);
+                                        }
                                     }
                                 }
                             }
-                            czkem.Disconnect();
+                            finally
+                            {
+                                czkem.Disconnect();
+                            }
                         }
                         else
                         {
