@@ -33,7 +33,6 @@ namespace WebService
         private static string Company(string url)
         {
             Helper.UseWebService = false;
-            Helper.connectionstring = string.Empty;
             string connectionString = Helper.GetDatabaseInformation(url);
             if (connectionString == string.Empty)
                 throw new FaultException("Could not find " + url);
