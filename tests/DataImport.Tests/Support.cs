@@ -99,7 +99,7 @@ namespace DataImport.Tests
 
         public static string RunDataImport(string setupFolder, string deviceFolder, string until = "Data import completed", int seconds = 60)
         {
-            string exe = Exe("002_DataImport", "DataImport.exe");
+            string exe = Exe("DataImport", "DataImport.exe");
             return Run(exe, "\"" + setupFolder + Path.DirectorySeparatorChar + "\"", until, seconds, new Dictionary<string, string>
             {
                 { "LD_PRELOAD", Path.Combine(Path.GetDirectoryName(exe), "libuser32.so") },

@@ -58,7 +58,7 @@ namespace DataImport.Tests
                         ComboBox branches = Get<ComboBox>(OpenSetup(), "cboBranch");
                         Assert.Equal(new[] { "Head Office", "North Branch" }, Enumerable.Range(0, branches.Items.Count).Select(i => branches.GetItemText(branches.Items[i])));
                     });
-                    string example = Run(Exe("001_CompanySetUpWebServiceObject", "BranchesExample.exe"), "http://127.0.0.1:8090/WebService.asmx " + CompanyUrl, "North Branch", 30);
+                    string example = Run(Exe("BranchesExample", "BranchesExample.exe"), "http://127.0.0.1:8090/WebService.asmx " + CompanyUrl, "North Branch", 30);
                     Assert.Contains("1 Head Office", example);
                     Assert.Contains("2 North Branch", example);
                 }
