@@ -85,7 +85,7 @@ namespace DataImport
                     // The timer is created stopped and started once t is set, since Loop uses t; due
                     // time 0 runs the first pass at once; Interval is in minutes, so 5 gives a
                     // period of 300000 ms.
-                    t = new System.Threading.Timer(Loop, null, -1, Interval * 60000);
+                    t = new System.Threading.Timer(Loop, null, Timeout.Infinite, Interval * 60000);
                     t.Change(0, Interval * 60000);
                 }
                 else
@@ -107,7 +107,7 @@ namespace DataImport
         {
             // The timer is stopped while a pass runs so a slow pass over many devices cannot
             // overlap the next tick; it is re-armed only after the pass ends, even on an error.
-            t.Change(-1, -1);
+            t.Change(Timeout.Infinite, Timeout.Infinite);
             try
             {
                 System.Console.WriteLine("[{0}] Data Import started.....", DateTime.Now);
@@ -131,7 +131,7 @@ namespace DataImport
                         try
                         {
                             // 4370 is the port passed for every device.
-                            bIsConnected = (axCZKEM1 as IZKEM).Connect_Net(IpAdress[i], 4370);
+                            bIsConnected = axCZKEM1.Connect_Net(IpAdress[i], 4370);
                             break;
                         }
                         catch
@@ -145,24 +145,24 @@ namespace DataImport
                         int dwVerifyMode = 0;
                         int dwInOutMode = 0;
                         int dwYear1 = 0, dwMonth1 = 0, dwDay1 = 0, dwHour = 0, dwMinute = 0, dwSecond = 0;
-                        string vsidw = string.Empty;
+                        string sDateTime = string.Empty;
                         System.Console.WriteLine("[{0}] Gathering data from device.....", DateTime.Now);
                         // Each record is read with machine number 1, the same number used for
                         // every device.
                         try
                         {
-                            if ((axCZKEM1 as IZKEM).ReadGeneralLogData(1))//read all the attendance records to the memory
+                            if (axCZKEM1.ReadGeneralLogData(1))//read all the attendance records to the memory
                             {
                                 //get records from the memory
                                 if (DeviceType[i] == "Black & White")
                                 {
 
-                                    while ((axCZKEM1 as IZKEM).GetGeneralLogDataStr(1, ref dwEnrollNumber1, ref dwVerifyMode, ref dwInOutMode, ref vsidw))
+                                    while (axCZKEM1.GetGeneralLogDataStr(1, ref dwEnrollNumber1, ref dwVerifyMode, ref dwInOutMode, ref sDateTime))
                                     {
                                         // The string log form is split on a space into a date part and
                                         // a time part, and the date is re-parsed in en-US form so
                                         // stored dates are always MM/dd/yyyy.
-                                        string[] vs = vsidw.Split(new char[] { ' ' });
+                                        string[] vs = sDateTime.Split(new char[] { ' ' });
                                         Attendance objAttendance = new Attendance();
                                         // DeviceId is the one-based position of the device in the
                                         // setup file, so reordering the IPAddress entries changes the
@@ -184,7 +184,7 @@ namespace DataImport
                                 }
                                 else if (DeviceType[i] == "Color")
                                 {
-                                    while ((axCZKEM1 as IZKEM).SSR_GetGeneralLogData(1, out sDwEnrollNumber, out dwVerifyMode, out dwInOutMode, out dwYear1, out dwMonth1, out dwDay1, out dwHour, out dwMinute, out dwSecond))//get records from the memory
+                                    while (axCZKEM1.SSR_GetGeneralLogData(1, out sDwEnrollNumber, out dwVerifyMode, out dwInOutMode, out dwYear1, out dwMonth1, out dwDay1, out dwHour, out dwMinute, out dwSecond))//get records from the memory
                                     {
                                         Attendance objAttendance = new Attendance();
                                         objAttendance.DeviceId = (i + 1);
@@ -208,7 +208,7 @@ namespace DataImport
                         }
                         finally
                         {
-                            (axCZKEM1 as IZKEM).Disconnect();
+                            axCZKEM1.Disconnect();
                         }
 
                         try
@@ -354,14 +354,13 @@ namespace DataImport
 
             // Show the tray icon.
             trayIcon.Visible = true;
-            // Despite the handler name, any single mouse click toggles the console.
-            trayIcon.MouseClick += new MouseEventHandler(tray_MouseDoubleClick);
+            trayIcon.MouseClick += new MouseEventHandler(tray_MouseClick);
             // Application.Run keeps the process alive with a message loop for the tray icon; the
             // import itself runs on timer threads.
             Application.Run();
         }
 
-        protected void tray_MouseDoubleClick(object sender, MouseEventArgs e)
+        protected void tray_MouseClick(object sender, MouseEventArgs e)
         {
             // IsMinimized tracks the window state this tool set, so the click toggles between
             // hidden and restored.
