@@ -30,7 +30,7 @@ namespace DataImportSetup
          {
 	        if (disposing) 
             {
-                if (components != null == true)
+                if (components != null)
                 {
     		        components.Dispose();
                 }
@@ -79,7 +79,7 @@ namespace DataImportSetup
         private System.Windows.Forms.ComboBox cboTimeInterval;
         private System.Windows.Forms.Label label5;
         private System.Windows.Forms.DataGridViewTextBoxColumn DeviceType;
-        private System.Windows.Forms.DataGridViewTextBoxColumn Column1;
+        private System.Windows.Forms.DataGridViewTextBoxColumn BranchName;
         private System.Windows.Forms.DataGridViewTextBoxColumn BranchId;
         private System.Windows.Forms.DataGridViewLinkColumn Delete;
         private System.Windows.Forms.CheckBox chkWebService;
@@ -117,7 +117,7 @@ namespace DataImportSetup
             this.dgvIPAddress = new System.Windows.Forms.DataGridView();
             this.IP = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.DeviceType = new System.Windows.Forms.DataGridViewTextBoxColumn();
-            this.Column1 = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.BranchName = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.BranchId = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.Port = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.Delete = new System.Windows.Forms.DataGridViewLinkColumn();
@@ -342,7 +342,7 @@ namespace DataImportSetup
             this.dgvIPAddress.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
             this.IP,
             this.DeviceType,
-            this.Column1,
+            this.BranchName,
             this.BranchId,
             this.Port,
             this.Delete});
@@ -372,12 +372,12 @@ namespace DataImportSetup
             this.DeviceType.ReadOnly = true;
             this.DeviceType.Width = 95;
             // 
-            // Column1
+            // BranchName
             // 
-            this.Column1.HeaderText = "Branch";
-            this.Column1.Name = "Column1";
-            this.Column1.ReadOnly = true;
-            this.Column1.Width = 80;
+            this.BranchName.HeaderText = "Branch";
+            this.BranchName.Name = "BranchName";
+            this.BranchName.ReadOnly = true;
+            this.BranchName.Width = 80;
             // 
             // BranchId
             // 
@@ -764,7 +764,6 @@ namespace DataImportSetup
                             if (BranchCriteria != null)
                             {
                                 branchName = BranchCriteria.BranchName;
-                                BranchId = BranchId.ToString();
                             }
                             else
                             {
@@ -1002,10 +1001,9 @@ namespace DataImportSetup
 
                     }
 
-                    List<Attendance> Logs = new List<Attendance>();
                     // The From Date is compared by date only, so records from that whole day are
                     // kept. The result is sorted by time.
-                    Logs = Attendance.Where(p => p.SignInDateTime.Date >= FromDateDownload.Value.Date).ToList().OrderBy(p => p.SignInDateTime).ToList();
+                    List<Attendance> Logs = Attendance.Where(p => p.SignInDateTime.Date >= FromDateDownload.Value.Date).OrderBy(p => p.SignInDateTime).ToList();
 
 
                     XmlWriterSettings settings = new XmlWriterSettings();
@@ -1023,8 +1021,7 @@ namespace DataImportSetup
                     //Add Employee Export to XML   
                     foreach (DataGridViewRow dgvR in this.dgvIPAddress.Rows)
                     {
-                        List<Attendance> LogPerDevice = new List<Attendance>();
-                        LogPerDevice = Logs.Where(p => p.IpAddress == dgvR.Cells[0].Value.ToString()).ToList();
+                        List<Attendance> LogPerDevice = Logs.Where(p => p.IpAddress == dgvR.Cells[0].Value.ToString()).ToList();
 
                         #region "Export XML"
 
@@ -1039,7 +1036,7 @@ namespace DataImportSetup
                             writer.WriteAttributeString("SignInDate", att.SignInDateTime.ToString("MM/dd/yyyy"));
                             writer.WriteAttributeString("SignInTime", att.SignInDateTime.ToString("HH:mm:ss"));
                             writer.WriteAttributeString("SignInDateTime", att.SignInDateTime.ToString("MM/dd/yyyy HH:mm:ss"));
-                            writer.WriteAttributeString("BranchID", (att.BranchId).ToString());
+                            writer.WriteAttributeString("BranchID", att.BranchId.ToString());
                             writer.WriteAttributeString("IpAddress", att.IpAddress);
                             writer.WriteEndElement();
 

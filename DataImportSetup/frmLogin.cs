@@ -17,7 +17,7 @@ namespace DataImportSetup
         {
             if (disposing)
             {
-                if (components != null == true)
+                if (components != null)
                 {
                     components.Dispose();
                 }
